@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using GoogleMobileAds.Api;
 using AudienceNetwork;
 using AudienceNetwork.Utility;
-using GameAnalyticsSDK;
 using UnityEngine.SceneManagement;
 using StarPlusLoader;
 

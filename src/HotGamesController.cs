@@ -1,4 +1,3 @@
-using DoozyUI;
 using SimpleJSON;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 
+namespace StarPlusLoader {
 public class StaticInterop {
 	public static void CallAndroidMethod (string methodName) {
 		using (AndroidJavaClass jc = new AndroidJavaClass ("com.unity3d.player.UnityPlayer")) {
@@ -36,4 +37,5 @@ public class StaticInterop {
 	{
 		return "";
 	}
+}
 }
