@@ -19,7 +19,7 @@ public class Play : IDisposable
     readonly StringWriter log = new StringWriter();
     readonly TextWriter console = Console.Out;
 
-    public Play(bool server = false, string board = null, bool showWps = false)
+    public Play(bool server = false, string board = null, bool showWps = false, bool hint = false)
     {
         Console.SetOut(TextWriter.Synchronized(log));
         Runner = new Runner(Dir);
@@ -37,6 +37,11 @@ public class Play : IDisposable
             AEGlobals.AE_URL = AEGlobals.AE_INFO = string.Empty;
         }
         AEGlobals.SHOW_WPS = showWps;
+        if (hint)
+        {
+            PlayerPrefs.SetInt("sound", 1);
+            PlayerPrefs.SetInt("hint", 1);
+        }
         if (board != null) Save(board);
     }
 
@@ -87,4 +92,19 @@ public class Play : IDisposable
         if (Server != null) Server.StopAsync().Wait();
         try { Directory.Delete(Dir, true); } catch (IOException) { }
     }
+}
+
+public static class Board
+{
+    // An empty board with the given cells: (row, col, '1'-'7' full ball or 'a'-'g' next ball).
+    public static string Of(params (int r, int c, char ball)[] cells)
+    {
+        var rows = Enumerable.Range(0, 9).Select(_ => new char[] { '.', '.', '.', '.', '.', '.', '.', '.', '.' }).ToArray();
+        foreach (var cell in cells) rows[8 - cell.r][cell.c] = cell.ball;
+        return string.Join("\n", rows.Select(r => new string(r)));
+    }
+
+    public static BallControl[] Balls => UnityEngine.Object.FindObjectsOfType<BallControl>();
+
+    public static BallControl At(int r, int c) => Balls.Single(b => b.row == r && b.col == c && b.value > 0);
 }

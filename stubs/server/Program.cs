@@ -28,21 +28,21 @@ public static class GameServer
         public long Seq;
     }
 
-    /// <summary>Builds the app on `url`, starts it and returns it; after start app.Urls holds the bound address (real port).</summary>
-    public static WebApplication Start(string url)
+    // Builds the app on url (data from dataDir, else the shipped data), starts it and returns it; app.Urls then holds the bound address.
+    public static WebApplication Start(string url, string dataDir = null)
     {
-        var app = Build(new string[0]);
+        var app = Build(new string[0], dataDir);
         app.Urls.Clear();
         app.Urls.Add(url);
         app.StartAsync().Wait();
         return app;
     }
 
-    public static WebApplication Build(string[] args)
+    public static WebApplication Build(string[] args, string dataDir = null)
     {
         var app = WebApplication.CreateBuilder(args).Build();
         var s = new State();
-        string dataDir = Path.Combine(AppContext.BaseDirectory, "data");
+        dataDir ??= Path.Combine(AppContext.BaseDirectory, "data");
 
         app.MapPost("/eco/adscfg", () =>
             Json(new JsonObject { ["config"] = JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, "adscfg.json"))) }));
