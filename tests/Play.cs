@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.Json.Nodes;
 using Assets.Scripts;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -19,13 +20,23 @@ public class Play : IDisposable
     readonly StringWriter log = new StringWriter();
     readonly TextWriter console = Console.Out;
 
-    public Play(bool server = false, string board = null, bool showWps = false, bool hint = false)
+    // config, when given, changes the server's config answer (data/adscfg.json) for this game.
+    public Play(bool server = false, string board = null, bool showWps = false, bool hint = false, Action<JsonObject> config = null)
     {
         Console.SetOut(TextWriter.Synchronized(log));
         Runner = new Runner(Dir);
         if (server)
         {
-            Server = GameServer.Start("http://127.0.0.1:0");
+            string data = null;
+            if (config != null)
+            {
+                data = Path.Combine(Dir, "server");
+                Directory.CreateDirectory(data);
+                foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data")))
+                    File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+                Config(config);
+            }
+            Server = GameServer.Start("http://127.0.0.1:0", data);
             Url = Server.Urls.First();
             PlayerPrefs.SetString("BaseURL", Url);
             AEGlobals.AE_URL = Url + "/ae";
@@ -60,6 +71,21 @@ public class Play : IDisposable
             new BinaryFormatter().Serialize(file, new SaveModel { map = map, score = score, time = time });
     }
 
+    public void Config(Action<JsonObject> change)
+    {
+        var path = Path.Combine(Dir, "server", "adscfg.json");
+        var config = JsonNode.Parse(File.ReadAllText(path)).AsObject();
+        change(config);
+        File.WriteAllText(path, config.ToJsonString());
+    }
+
+    // What another client does on the server, e.g. an offer completed on the offer page.
+    public void Post(string path, string json = "{}")
+    {
+        using (var client = new System.Net.Http.HttpClient())
+            client.PostAsync(Url + path, new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+    }
+
     public string Log => log.ToString();
 
     public string Board => string.Join("\n", Screen.Split('\n').Take(9).Select(l => l.Trim()));
@@ -80,9 +106,11 @@ public class Play : IDisposable
         return Screen;
     }
 
-    public bool Until(Func<bool> done, float seconds = 5f)
+    // Frames until done, for up to ten seconds of real time (answers from the server come in real time).
+    public bool Until(Func<bool> done)
     {
-        for (var t = 0f; t < seconds && !done(); t += 0.1f) Runner.Frames(0.1f);
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed.TotalSeconds < 10) Runner.Frames(0.1f);
         return done();
     }
 

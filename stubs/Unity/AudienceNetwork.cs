@@ -22,7 +22,11 @@ namespace AudienceNetwork
         public void Register(GameObject gameObject) { }
         public void LoadAd() { AdViewDidLoad?.Invoke(); }
         public void Show(AdPosition position) { Debug.Log("[ad] Facebook banner " + placementId + " shown"); }
-        public void Dispose() { disposed = true; }
+        public void Dispose()
+        {
+            disposed = true;
+            Debug.Log("[ad] Facebook banner " + placementId + " hidden");
+        }
 
         public static implicit operator bool(AdView adView) { return adView is not null && !adView.disposed; }
     }

@@ -37,7 +37,7 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request) { }
         public void Show() { Debug.Log("[ad] Google banner " + adUnitId + " shown"); }
-        public void Destroy() { }
+        public void Destroy() { Debug.Log("[ad] Google banner " + adUnitId + " hidden"); }
     }
 
     public class InterstitialAd
