@@ -155,7 +155,7 @@ public class OnlineTests
                 Assert.True(play.Until(() => play.Screen.Contains("Name: Lan\nScore: 120")));
                 Assert.Equal("1001", PlayerPrefs.GetString("uid"));
 
-                new Runner(play.Dir + "-2");
+                new Runner(Path.Combine(play.Dir, "second"));
                 PlayerPrefs.SetString("BaseURL", play.Url);
                 PlayerPrefs.SetInt("highScore", 300);
                 Environment.SetEnvironmentVariable("FB_USER_ID", "1002");
@@ -166,7 +166,7 @@ public class OnlineTests
                 play.Do("key escape");
                 Assert.NotNull(Object.FindObjectOfType<MapControl>());
 
-                new Runner(play.Dir + "-3");
+                new Runner(Path.Combine(play.Dir, "third"));
                 PlayerPrefs.SetString("BaseURL", play.Url);
                 Environment.SetEnvironmentVariable("FB_USER_ID", null);
                 play.Boot();
