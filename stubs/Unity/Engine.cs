@@ -195,7 +195,6 @@ namespace UnityEngine
             c.wait = c.routine.Current;
             c.frame = frame;
             if (c.wait is WaitForSeconds w) c.until = Time.time + w.seconds;
-            if (c.wait is IEnumerator inner) c.wait = Run(c.owner, inner);
         }
 
         static bool Ready(Coroutine c) => c.frame < frame && c.wait switch
@@ -203,7 +202,6 @@ namespace UnityEngine
             WaitForSeconds _ => Time.time >= c.until,
             WaitForEndOfFrame _ => false,
             WWW www => www.isDone,
-            Coroutine other => other.done,
             _ => true
         };
 

@@ -121,7 +121,6 @@ namespace UnityEngine
         public Vector3 position { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
         public Transform parent { get => parentT; set => SetParent(value); }
-        public int childCount => children.Count;
 
         public void SetParent(Transform p)
         {
