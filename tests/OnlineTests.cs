@@ -83,7 +83,7 @@ public class OnlineTests
             Assert.Equal("com.example.sudoku", General.listApp[0].install_id);
             var screen = play.Do("press HotGamesButton");
             Assert.Contains("Title: Sudoku", screen);
-            Assert.Contains("Icon [sudoku_icon.png]", screen);
+            Assert.True(play.Until(() => play.Screen.Contains("Icon [sudoku_icon.png]")));
             Assert.DoesNotContain("Chess", screen);
             play.Do("press HotItem");
             Assert.Contains("OpenURL: http://store.example/details?id=com.example.sudoku", play.Log);
