@@ -8,6 +8,7 @@ public static class Program
     public static void Main()
     {
         var runner = new Runner(Application.persistentDataPath) { RealTime = true };
+        UnityEngine.Random.InitState(Environment.TickCount);
         var baseUrl = Environment.GetEnvironmentVariable("BASE_URL");
         if (!string.IsNullOrEmpty(baseUrl))
         {

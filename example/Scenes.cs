@@ -159,7 +159,7 @@ public static class Scenes
         var ae = aeButton.AddComponent<AEManager>();
         aeButton.AddComponent<Image>();
         aeButton.AddComponent<Button>().onClick.AddListener(ae.AEButton);
-        Obj("WebView").AddComponent<UniWebView>();
+        Obj("WebView").AddComponent<UniWebView>().autoShowWhenLoadComplete = true;
         ae.panel_webview = Obj("PanelWebView", null, null, false);
         ae.textHeader = Label("Header", ae.panel_webview.transform);
         Btn("HelpButton", ae.panel_webview.transform, ae.HelpButton);

@@ -276,7 +276,7 @@ public class MapControl : MonoBehaviour
                     Object.Destroy(item);
                     break;
                 }
-                var count = CountEmptyCell(_map);
+                var count = _map.Cast<int>().Count(v => v == 0);
                 bool isFind = false;
                 var random = UnityEngine.Random.Range(0, count) + 1;
                 for (int i = 0; i < Size; i++)

@@ -95,6 +95,25 @@ public class BoardTests
     }
 
     [Fact]
+    public void MoveOntoANextBallOnAFullBoardKeepsAllThreeNextBalls()
+    {
+        // A full board but three next balls; the ball at (0,0) moves onto the next ball beside it,
+        // so the cell it leaves is the only empty one, whatever the random number.
+        var cells = from r in Enumerable.Range(0, 9) from c in Enumerable.Range(0, 9)
+                    let ball = (char)('1' + (r * 3 + c) % 7)
+                    select (r, c, (r, c) == (0, 1) || (r, c) == (4, 4) || (r, c) == (8, 8) ? (char)(ball - '1' + 'a') : ball);
+        for (var seed = 1; seed <= 3; seed++)
+            using (var play = new Play(board: Board.Of(cells.ToArray())).Boot())
+            {
+                Random.InitState(seed);
+                play.Do("tap 0 0");
+                play.Do("tap 0 1");
+                Assert.Equal(81, play.Board.Count(char.IsDigit));
+                Assert.Equal('2', play.Board[8 * 10]);
+            }
+    }
+
+    [Fact]
     public void FullBoardEndsTheGameKeepsTheHighScoreAndDeletesTheSave()
     {
         // No two touching balls share a colour, so no move makes a line; one next ball is left.

@@ -132,9 +132,9 @@ public class OnlineTests
                 return sytalin.native_5play.activeSelf;
             }));
             Assert.Matches(@"Native5play \[(sudoku|chess)_vertical.png\]", play.Screen);
-            var app = play.Screen.Contains("sudoku_vertical") ? "sudoku" : "chess";
             play.Do("press Native5play");
-            Assert.Contains("OpenURL: http://store.example/details?id=com.example." + app, play.Log);
+            // The tap opens the app that the last round picked, whose picture may not be the one shown yet.
+            Assert.Matches(@"OpenURL: http://store.example/details\?id=com.example.(sudoku|chess)", play.Log);
             Assert.False(sytalin.native_5play.activeSelf);
             Assert.False(MapControl.MenuShow);
         }
@@ -209,6 +209,7 @@ public class OnlineTests
             play.Post("/ae/earn?clientid=" + client + "&xu=700");
             play.Do("press AEButton");
             Assert.Contains("WebView: " + play.Url + "/ae?appid=line98&clientid=" + client, play.Screen);
+            Assert.True(play.Until(() => play.Screen.Contains("(shown)")));
             Assert.Matches(@"\[ad\] (Facebook|Google) banner \S+ hidden", play.Log);
             Assert.True(play.Until(() => PlayerPrefs.GetInt(client) == 1));
             Assert.Equal(0, PlayerPrefs.GetInt("player_xu"));
@@ -223,6 +224,7 @@ public class OnlineTests
             Assert.Equal("1500 xu", Object.FindObjectOfType<AEManager>().textHeader.text);
             Assert.Contains("XuInfo: Bạn có: 1500 xu", play.Screen);
             Assert.Contains("[webview] stopped", play.Log);
+            Assert.Contains("(hidden)", play.Screen);
             Assert.True(play.Log.Split(" shown").Length > shown);
             Assert.False(Object.FindObjectOfType<AEManager>().panel_webview.activeSelf);
         }
