@@ -81,10 +81,10 @@ public class General : MonoBehaviour {
     string[] ws_urls = new string[5];
 
     private void GetWebSettingUrls() {
-        ws_urls[0] = "http://cfg.mirror-one.example/cfg/";
-        ws_urls[1] = "http://cfg.mirror-two.example/cfg/";
-        ws_urls[2] = "http://cfg.mirror-three.example/cfg/";
-        ws_urls[3] = "http://cfg.mirror-four.example/cfg/";
+        ws_urls[0] = "https://cfg.mirror-one.example/cfg/";
+        ws_urls[1] = "https://cfg.mirror-two.example/cfg/";
+        ws_urls[2] = "https://cfg.mirror-three.example/cfg/";
+        ws_urls[3] = "https://cfg.mirror-four.example/cfg/";
         ws_urls[4] = "https://raw.githubusercontent.com/example-user/config/master/settings";
         this.GetServerPort(0);
     }
@@ -294,7 +294,7 @@ public class General : MonoBehaviour {
             }
 
             string forceUpdate = n["config"]["android_update"]["force_update"];
-            if (forceUpdate != "0") {
+            if (!string.IsNullOrEmpty(forceUpdate) && forceUpdate != "0") {
                 string versionApp = n["config"]["android_update"]["version"];
                 if (Application.version != versionApp) {
                     this.OpenMessageUpdate(n["config"]["android_update"]["URL"]);
@@ -568,6 +568,7 @@ public class General : MonoBehaviour {
             JSONNode n = JSON.Parse(request.text);
 
             listApp = new List<AppData>();
+            totalPercent = 0;
             for (int i = 0; i < n.Count; i++) {
                 string did = string.Empty;
                 did = (string)n[i]["store_id"];

@@ -107,7 +107,7 @@ public class MapControl : MonoBehaviour
 
                 // Adds a new button to the popup, specifing its text and a delegate
                 // to call when an action has been chosen.
-                popup.AddAction("Ok", () => { Application.Quit(); });
+                popup.AddAction("Ok", () => { Save(); Application.Quit(); });
 
                 popup.AddAction("Cancel", () => { });
 

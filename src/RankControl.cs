@@ -119,8 +119,8 @@ public class RankControl : MonoBehaviour
         print (postData);
         WebClient client = new WebClient ();
         client.Headers [HttpRequestHeader.ContentType] = "application/json";
-        client.UploadStringAsync (new System.Uri (General.BaseURL + General.getServiceSignin ()), "POST", postData.ToString ());
         client.UploadStringCompleted += new UploadStringCompletedEventHandler (client_UploadStringCompleted);
+        client.UploadStringAsync (new System.Uri (General.BaseURL + General.getServiceSignin ()), "POST", postData.ToString ());
     }
 
     private void client_UploadStringCompleted (object sender, UploadStringCompletedEventArgs e) {
@@ -132,7 +132,10 @@ public class RankControl : MonoBehaviour
                 _loginSuccess = true;
             } else {
                 print ("Loi roi");
+                GetTop ("-1");
             }
+        } else {
+            GetTop ("-1");
         }
     }
 
@@ -149,13 +152,13 @@ public class RankControl : MonoBehaviour
         print (postData);
         WebClient client = new WebClient ();
         client.Headers [HttpRequestHeader.ContentType] = "application/json";
-        client.UploadStringAsync (new System.Uri (General.BaseURL + General.getServiceRecord ()), "POST", postData.ToString ());
         client.UploadStringCompleted += (s, e) =>{
             if (e.Error == null) {
                 print ("done");
                 GetTop (_uid);
             }
         };
+        client.UploadStringAsync (new System.Uri (General.BaseURL + General.getServiceRecord ()), "POST", postData.ToString ());
     }
 
     public void GetTop (string uid) {
@@ -171,7 +174,6 @@ public class RankControl : MonoBehaviour
         postData ["os"] = "android";
         WebClient client = new WebClient ();
         client.Headers [HttpRequestHeader.ContentType] = "application/json";
-        client.UploadStringAsync (new System.Uri (General.BaseURL + General.getServiceTopscore ()), "POST", postData.ToString ());
         client.UploadStringCompleted += (s, e) => {
             if (e.Error == null) {
                 print(e.Result);
@@ -179,6 +181,7 @@ public class RankControl : MonoBehaviour
                 _loadData = true;
             }
         };
+        client.UploadStringAsync (new System.Uri (General.BaseURL + General.getServiceTopscore ()), "POST", postData.ToString ());
     }
 
     private GameObject GetChildData(int index)

@@ -263,7 +263,7 @@ public class UnitySytalinAd : MonoBehaviour
     /// </summary>
     int GetIndexGM()
     {
-        int rand = UnityEngine.Random.Range(0, General.totalPercent + 1);
+        int rand = UnityEngine.Random.Range(0, General.totalPercent);
         int sum = 0;
         for (int i = 0; i < General.listApp.Count; i++)
         {
@@ -380,8 +380,9 @@ public class UnitySytalinAd : MonoBehaviour
         // Cleared before waiting so the popup is not shown while the image for this round is still
         // loading.
         _load5playImage = false;
+        int index = indexGM;
         yield return www;
-        if (www.error == null)
+        if (www.error == null && index == indexGM)
         {
             // Any exception while building or applying the sprite is swallowed, which leaves the
             // ready flag false so case 2 starts a new round instead of showing.
@@ -389,7 +390,9 @@ public class UnitySytalinAd : MonoBehaviour
             {
                 // The rectangle covers the whole downloaded texture, and the pivot is at its
                 // centre.
-                image = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
+                Texture2D texture = www.texture;
+                if (image != null) { Destroy(image.texture); Destroy(image); }
+                image = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                 native_5play.GetComponent<Image>().sprite = image;
                 _load5playImage = true;
             }
@@ -416,7 +419,7 @@ public class UnitySytalinAd : MonoBehaviour
             MapControl.MenuShow = active;
             native_5play.SetActive(active);
             panel_fb.SetActive(active);
-            FindObjectOfType<AECanvas>().AnalyticsImpressionsEvent(General.listApp[indexGM].install_id, "P1");
+            if (active) FindObjectOfType<AECanvas>().AnalyticsImpressionsEvent(General.listApp[indexGM].install_id, "P1");
         }else{
             ShowInterstitialGG();
         }

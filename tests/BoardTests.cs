@@ -279,9 +279,10 @@ public class BoardTests
             Assert.False(play.Runner.Quit);
             File.Delete(Path.Combine(play.Dir, "current.dat"));
             play.Do("key escape");
-            play.Do("choose Ok");
-            Assert.True(play.Runner.Quit);
+            Assert.Null(play.Runner.Do("choose Ok"));
             Assert.True(File.Exists(Path.Combine(play.Dir, "current.dat")));
+            play.Runner.Frames(1f);
+            Assert.True(play.Runner.Quit);
         }
     }
 

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -88,6 +90,14 @@ public class OnlineTests
             play.Do("press HotItem");
             Assert.Contains("OpenURL: http://store.example/details?id=com.example.sudoku", play.Log);
             Assert.DoesNotContain("Title: Sudoku", play.Do("press Panel/CloseButton"));
+
+            // Half an hour later a resume fetches the list again, and the odds stay those of the new list.
+            var first = General.listApp;
+            typeof(General).GetField("Timer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Object.FindObjectOfType<General>(), 0f);
+            play.Do("pause");
+            play.Do("resume");
+            Assert.True(play.Until(() => General.listApp != first && General.listApp.Count == 1));
+            Assert.Equal(General.listApp[0].percent, General.totalPercent);
         }
         using (var play = new Play(server: true))
         {
@@ -132,11 +142,14 @@ public class OnlineTests
                 return sytalin.native_5play.activeSelf;
             }));
             Assert.Matches(@"Native5play \[(sudoku|chess)_vertical.png\]", play.Screen);
+            var shown = sytalin.native_5play.GetComponent<Image>().sprite;
             play.Do("press Native5play");
             // The tap opens the app that the last round picked, whose picture may not be the one shown yet.
             Assert.Matches(@"OpenURL: http://store.example/details\?id=com.example.(sudoku|chess)", play.Log);
             Assert.False(sytalin.native_5play.activeSelf);
             Assert.False(MapControl.MenuShow);
+            // The next round's picture takes the shown one's place, which is let go.
+            Assert.True(play.Until(() => !shown));
         }
     }
 
