@@ -275,12 +275,12 @@ public class AEManager : MonoBehaviour
     /// <summary>
     /// Supplying a body makes WWW send a POST; the JSON goes as UTF-8 with a JSON content type.
     /// </summary>
-    WWW BuildRequest(string url, string jsonsString)
+    WWW BuildRequest(string url, string jsonString)
     {
         var encoding = new System.Text.UTF8Encoding();
         Dictionary<string, string> postHeader = new Dictionary<string, string>();
         postHeader.Add("Content-Type", "application/json");
-        return new WWW(url, encoding.GetBytes(jsonsString), postHeader);
+        return new WWW(url, encoding.GetBytes(jsonString), postHeader);
     }
 
     /// <summary>

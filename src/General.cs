@@ -247,17 +247,17 @@ public class General : MonoBehaviour {
         js.Add("did", SystemInfo.deviceUniqueIdentifier);
 
         js["os"] = "android";
-        WWW request = BuidlRequest(General.BaseURL + General.getServiceConfig(), js.ToString());
+        WWW request = BuildRequest(General.BaseURL + General.getServiceConfig(), js.ToString());
         StartCoroutine(WaitForGetConfig(request));
     }
 
-    private WWW BuidlRequest(string url, string jsonsString) {
+    private WWW BuildRequest(string url, string jsonString) {
         UTF8Encoding encoding = new UTF8Encoding();
 
         Dictionary<string, string> headers = new Dictionary<string, string>();
         headers.Add("Content-Type", "application/json");
 
-        return new WWW(url, encoding.GetBytes(jsonsString), headers);
+        return new WWW(url, encoding.GetBytes(jsonString), headers);
     }
 
     IEnumerator WaitForGetConfig(WWW request) {
@@ -487,7 +487,7 @@ public class General : MonoBehaviour {
         js.Add("event", "banner");
 
         js["os"] = "android";
-        WWW request = BuidlRequest("http://ads-config.example:8888/adsservice_v1/getads/ixredor", js.ToString());
+        WWW request = BuildRequest("http://ads-config.example:8888/adsservice_v1/getads/ixredor", js.ToString());
         StartCoroutine(WaitForGet5playBanner(request));
     }
 
@@ -557,7 +557,7 @@ public class General : MonoBehaviour {
         js.Add("did", SystemInfo.deviceUniqueIdentifier);
         js.Add("event", "more_all");
         js["os"] = "android";
-        WWW request = BuidlRequest(General.BaseURL + General.getServiceMoreall(), js.ToString());
+        WWW request = BuildRequest(General.BaseURL + General.getServiceMoreall(), js.ToString());
         StartCoroutine(WaitForGet5playMoreGames(request));
 
     }
@@ -600,7 +600,7 @@ public class General : MonoBehaviour {
         js["install"].AsBool = isInstall;
         js["os"] = "android";
 
-        WWW request = BuidlRequest(General.BaseURL + "/eco/check", js.ToString());
+        WWW request = BuildRequest(General.BaseURL + "/eco/check", js.ToString());
         StartCoroutine(WaitForPostInstalls(request));
     }
 

@@ -322,12 +322,12 @@ public class UnitySytalinAd : MonoBehaviour
     /// Builds a POST that carries the JSON string as UTF-8 with a JSON content type, the same way
     /// as AEManager.BuildRequest.
     /// </summary>
-    WWW BuidlRequest(string url, string jsonsString)
+    WWW BuildRequest(string url, string jsonString)
     {
         var encoding = new UTF8Encoding();
         Dictionary<string, string> postHeader = new Dictionary<string, string>();
         postHeader.Add("Content-Type", "application/json");
-        return new WWW(url, encoding.GetBytes(jsonsString), postHeader);
+        return new WWW(url, encoding.GetBytes(jsonString), postHeader);
     }
 
     /// <summary>
