@@ -386,8 +386,8 @@ public class MapControl : MonoBehaviour
     }
     void InitMap(float x, float y)
     {
-        _cellSizeX = x/9f;
-        _cellSizeY = y/9f;
+        _cellSizeX = x/Size;
+        _cellSizeY = y/Size;
         _map = new int[Size, Size];
         Pos = new Vector3[Size, Size];
         Balls = new List<GameObject>();
@@ -425,7 +425,7 @@ public class MapControl : MonoBehaviour
         PlayerPrefs.Save();
         var hintButton = GetComponent<MenuControl>().setting.transform.Find("HintButton").gameObject;
         hintButton.GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/btn_hint_of");
-        var totalInitBall = 81;
+        var totalInitBall = Size * Size;
         int random, i;
         var limit = totalInitBall - InitBallNum;
         do
@@ -594,7 +594,7 @@ public class MapControl : MonoBehaviour
                 if(i==i1 && (j-1)==j1) { dadi[i1, j1] = i; dadj[i1, j1] = j; return BuildPath(dadi,dadj, i1, j1); }
                 if (dadi[i, j - 1] == -1 && a[i, j - 1] <= 0) { ++tail; qi[tail] = i; qj[tail] = j-1; dadi[i, j - 1] = i; dadj[i, j - 1] = j; }
             }
-            if (j < 8) //check right
+            if (j < Size - 1) //check right
             {
                 if (i == i1 && (j + 1) == j1) { dadi[i1, j1] = i; dadj[i1, j1] = j; return BuildPath(dadi, dadj, i1, j1); }
                 if (dadi[i, j + 1] == -1 && a[i, j + 1] <= 0) { ++tail; qi[tail] = i; qj[tail] = j + 1; dadi[i, j + 1] = i; dadj[i, j + 1] = j; }
@@ -604,7 +604,7 @@ public class MapControl : MonoBehaviour
                 if ((i - 1) == i1 && j == j1) { dadi[i1, j1] = i; dadj[i1, j1] = j; return BuildPath(dadi, dadj, i1, j1); }
                 if (dadi[i - 1, j] == -1 && a[i - 1, j] <= 0) { ++tail; qi[tail] = i - 1; qj[tail] = j; dadi[i - 1, j] = i; dadj[i - 1, j] = j; }
             }
-            if (i < 8) //check down
+            if (i < Size - 1) //check down
             {
                 if ((i + 1) == i1 && j == j1) { dadi[i1, j1] = i; dadj[i1, j1] = j; return BuildPath(dadi, dadj, i1, j1); }
                 if (dadi[i + 1, j] == -1 && a[i + 1, j] <= 0) { ++tail; qi[tail] = i + 1; qj[tail] = j; dadi[i + 1, j] = i; dadj[i + 1, j] = j; }
@@ -933,7 +933,7 @@ public class MapControl : MonoBehaviour
                     else if(_oldMap[i, j] < 0)
                     {
                         AddSubBall(_oldMap[i, j], Pos[i, j], i, j);
-                        if (count < 3)
+                        if (count < NextBallNum)
                         {                            
                             nextBall[count].GetComponent<Image>().sprite = _sprite[Mathf.Abs(_oldMap[i, j]) - 1];
                             count++;
@@ -1009,7 +1009,7 @@ public class MapControl : MonoBehaviour
                         Score = saveModel.score;
                         UpdateScore();
                         var nextBall = GameObject.FindGameObjectsWithTag("NextBall"); // ball trong bang ball tiep theo
-                        var dem = 0;
+                        var count = 0;
                         for (var i = 0; i < Size; i++)
                         {
                             for (var j = 0; j < Size; j++)
@@ -1021,10 +1021,10 @@ public class MapControl : MonoBehaviour
                                 else if (_map[i, j] < 0)
                                 {
                                     AddSubBall(_map[i, j], Pos[i, j], i, j);
-                                    if (dem < 3)
+                                    if (count < NextBallNum)
                                     {
-                                        nextBall[dem].GetComponent<Image>().sprite = _sprite[Mathf.Abs(_map[i, j]) - 1];
-                                        dem++;
+                                        nextBall[count].GetComponent<Image>().sprite = _sprite[Mathf.Abs(_map[i, j]) - 1];
+                                        count++;
                                     }
                                 }
                             }
