@@ -228,7 +228,7 @@ public class AEManager : MonoBehaviour
                 // string still marks the first open as done but stores no cursor.
                 PlayerPrefs.SetInt("first_open" + uid, 1);
                 var json = JSON.Parse(request.text);
-                int idmax = int.Parse((string)json["idmax"]);
+                int idmax = int.Parse(json["idmax"]);
                 PlayerPrefs.SetInt(uid, idmax);
             }
         }
@@ -253,8 +253,8 @@ public class AEManager : MonoBehaviour
                 var json = JSON.Parse(request.text);
                 // sum is added to the stored balance, and idmax becomes the cursor sent next time;
                 // with AE_TEST set, every successful response credits 2000 instead.
-                int sum = int.Parse((string)json["sum"]);
-                int idmax = int.Parse((string)json["idmax"]);
+                int sum = int.Parse(json["sum"]);
+                int idmax = int.Parse(json["idmax"]);
                 PlayerPrefs.SetInt(uid, idmax);
                 if (AEGlobals.AE_TEST)
                 {

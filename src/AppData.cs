@@ -23,7 +23,7 @@ public class AppData{
 		popup_vertical = appData["popup_vertical"].Value;
 		popup_horizontal = appData["popup_horizontal"].Value;
 		if (appData["store_url"] != null)
-			store_url = (string) appData ["store_url"];
+			store_url = appData ["store_url"];
 		install_id = appData ["store_id"].Value;
 	}
 

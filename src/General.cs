@@ -525,8 +525,7 @@ public class General : MonoBehaviour {
     #region Show app random
 
     public void ShowBanner() {
-        int iRandom = RandomWeighted();
-        switch (iRandom) {
+        switch (RandomWeighted()) {
             case 0:
                 this.ShowBannerFB();
                 break;
@@ -570,8 +569,7 @@ public class General : MonoBehaviour {
             listApp = new List<AppData>();
             totalPercent = 0;
             for (int i = 0; i < n.Count; i++) {
-                string did = string.Empty;
-                did = (string)n[i]["store_id"];
+                string did = n[i]["store_id"];
 
                 if (!string.IsNullOrEmpty(did)) {
                     if (!StaticInterop.CheckInstalled(did)) {

@@ -68,10 +68,9 @@ public class MapControl : MonoBehaviour
         UpdateScore();
         var height = Camera.main.orthographicSize * 2.0f;
         var width = height * Camera.main.aspect;
-        var w = width;
         var h = height*0.6f;
-        print(string.Format("map heigth: {0} - map width: {1}",h,w));
-        InitMap(w, h);
+        print(string.Format("map heigth: {0} - map width: {1}",h,width));
+        InitMap(width, h);
     }
 
     void OnApplicationPause(bool pauseStatus)
@@ -249,7 +248,7 @@ public class MapControl : MonoBehaviour
             
             foreach (var item in check)
                 {
-                    foreach (var g in Balls.Where(_item => (int) _item.GetComponent<BallControl>().row == (int) item.x && (int) _item.GetComponent<BallControl>().col == (int) item.y && _item.GetComponent<BallControl>().value > 0))
+                    foreach (var g in Balls.Where(_item => _item.GetComponent<BallControl>().row == (int) item.x && _item.GetComponent<BallControl>().col == (int) item.y && _item.GetComponent<BallControl>().value > 0))
                     {
                         Balls.Remove(g);
                         g.GetComponent<BallControl>().SetLargeToDestroy(g.tag);
@@ -347,7 +346,7 @@ public class MapControl : MonoBehaviour
                 yield return new WaitForSeconds(0.5f);
                 foreach (var series in check)
                 {
-                    foreach (var g in Balls.Where(_item => (int) _item.GetComponent<BallControl>().row == (int) series.x && (int) _item.GetComponent<BallControl>().col == (int) series.y && _item.GetComponent<BallControl>().value > 0))
+                    foreach (var g in Balls.Where(_item => _item.GetComponent<BallControl>().row == (int) series.x && _item.GetComponent<BallControl>().col == (int) series.y && _item.GetComponent<BallControl>().value > 0))
                     {
                         Balls.Remove(g);
                         g.GetComponent<BallControl>().SetLargeToDestroy(g.tag);
@@ -990,11 +989,9 @@ public class MapControl : MonoBehaviour
             {
                 try
                 {
-                    SaveModel saveModel = null;
                     var bf = new BinaryFormatter();
-                    saveModel = (SaveModel)bf.Deserialize(file);
-                    int tmpEmpty = 0;
-                    tmpEmpty = CountEmptyCell(Utility.Convert1DTo2DArray(saveModel.map, Size, Size));
+                    var saveModel = (SaveModel)bf.Deserialize(file);
+                    int tmpEmpty = CountEmptyCell(Utility.Convert1DTo2DArray(saveModel.map, Size, Size));
                      
                     //or if user open and exit app when chance wins
                     if (tmpEmpty == 0)

@@ -43,11 +43,10 @@ public class RankControl : MonoBehaviour
             }
             for (int i = 0; i < data["users"].Count; i++ )
             {
-                int temp = i;
-                GameObject target = GetChildData(temp);
-                target.transform.GetChild(1).GetComponent<Text>().text = data["users"][temp]["name"].Value;
-                target.transform.GetChild(2).GetComponent<Text>().text = data["users"][temp]["score"].Value;
-                StartCoroutine(LoadImage(target.transform.GetChild(0).gameObject, (string)data["users"][temp]["fid"]));
+                GameObject target = GetChildData(i);
+                target.transform.GetChild(1).GetComponent<Text>().text = data["users"][i]["name"].Value;
+                target.transform.GetChild(2).GetComponent<Text>().text = data["users"][i]["score"].Value;
+                StartCoroutine(LoadImage(target.transform.GetChild(0).gameObject, data["users"][i]["fid"]));
             }
             transform.GetComponent<Canvas>().transform.GetChild(1).gameObject.SetActive(true);
             transform.gameObject.transform.Find("LoadingTxt").gameObject.SetActive(false);
@@ -127,7 +126,7 @@ public class RankControl : MonoBehaviour
         if (e.Error == null) {
             print ("dev: " + e.Result);
             JSONNode data = JSON.Parse (e.Result);
-            if (data ["success"].Value.ToString() == "true") {
+            if (data ["success"].Value == "true") {
                 _uid = data ["uid"].Value;
                 _loginSuccess = true;
             } else {

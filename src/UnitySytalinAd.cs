@@ -341,7 +341,7 @@ public class UnitySytalinAd : MonoBehaviour
         if (request.error == null)
         {
             var json = JSON.Parse(request.text);
-            string popup_url = (string)json["store_url"];
+            string popup_url = json["store_url"];
             if (native_5play)
             {
                 native_5play.GetComponent<Button>().onClick.RemoveAllListeners();
@@ -356,7 +356,7 @@ public class UnitySytalinAd : MonoBehaviour
             }
             if (Screen.width > Screen.height)
             {
-                string popup_image = (string)json["img_horizontal"];
+                string popup_image = json["img_horizontal"];
                 if (!string.IsNullOrEmpty(popup_image))
                 {
                     WWW www = new WWW(popup_image);
@@ -365,7 +365,7 @@ public class UnitySytalinAd : MonoBehaviour
             }
             else
             {
-                string popup_image = (string)json["img_vertical"];
+                string popup_image = json["img_vertical"];
                 if (!string.IsNullOrEmpty(popup_image))
                 {
                     WWW www = new WWW(popup_image);

@@ -60,8 +60,7 @@ namespace Assets.Scripts
 
         public string Print()
         {
-            string result = "(" + R + "," + C + ")";
-            return result;
+            return "(" + R + "," + C + ")";
         }
     }
 }
