@@ -82,20 +82,20 @@ public class MenuControl : MonoBehaviour {
 		MapControl.MenuShow = true;
 
 		panelBG.SetActive(true);
-		GameObject ConfirmPopup = menu.transform.Find("SettingPopup").gameObject;
-		GameObject soundBtn = ConfirmPopup.transform.Find("SoundButton").gameObject;
+		GameObject settingPopup = menu.transform.Find("SettingPopup").gameObject;
+		GameObject soundBtn = settingPopup.transform.Find("SoundButton").gameObject;
 		soundBtn.GetComponent<Image>().sprite = PlayerPrefs.GetInt("sound") == 1 ? Resources.Load<Sprite>("Sprites/btn_sound") : Resources.Load<Sprite>("Sprites/btn_sound_of");
-		ConfirmPopup.SetActive(true);
+		settingPopup.SetActive(true);
 	}
 
 	public void SoundPress () {
-		GameObject ConfirmPopup = menu.transform.Find("SettingPopup").gameObject;
+		GameObject settingPopup = menu.transform.Find("SettingPopup").gameObject;
 		if (PlayerPrefs.GetInt("sound")== 1) {
 			PlayerPrefs.SetInt("sound", 0);
-			ConfirmPopup.transform.Find("SoundButton").gameObject.GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/btn_sound_of");
+			settingPopup.transform.Find("SoundButton").gameObject.GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/btn_sound_of");
 		} else {
 			PlayerPrefs.SetInt("sound", 1);
-			ConfirmPopup.transform.Find("SoundButton").gameObject.GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/btn_sound");
+			settingPopup.transform.Find("SoundButton").gameObject.GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/btn_sound");
 		}
 		PlayerPrefs.Save();
 	}
@@ -189,8 +189,8 @@ public class MenuControl : MonoBehaviour {
 		MapControl.MenuShow = false;
 
 		panelBG.SetActive(false);
-		GameObject ConfirmPopup = menu.transform.Find("SettingPopup").gameObject;
-		ConfirmPopup.SetActive(false);
+		GameObject settingPopup = menu.transform.Find("SettingPopup").gameObject;
+		settingPopup.SetActive(false);
 	}
 
 	public void CloseConfirmPopup () {

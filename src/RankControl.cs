@@ -12,7 +12,7 @@ public class RankControl : MonoBehaviour
     bool _loadData;
     string _uid;
     string _did;
-    string _re;
+    string _topScores;
     bool isConnection = true;
 
     void Start ()
@@ -36,7 +36,7 @@ public class RankControl : MonoBehaviour
         if (_loadData) {
             _loadData = false;
 
-            JSONNode data = JSON.Parse(_re);
+            JSONNode data = JSON.Parse(_topScores);
             for (int i = 9; i >= data["users"].Count; i--)
             {
                 transform.GetComponent<Canvas>().transform.GetChild(1).transform.GetChild(i).gameObject.SetActive(false);
@@ -176,7 +176,7 @@ public class RankControl : MonoBehaviour
         client.UploadStringCompleted += (s, e) => {
             if (e.Error == null) {
                 print(e.Result);
-                _re = e.Result;
+                _topScores = e.Result;
                 _loadData = true;
             }
         };
